@@ -79,7 +79,7 @@ public class Meteor : Form
     //各メソッドの定義
     
     //// 保存されたイメージを作る
-    Image saveImage 
+    Image cosmosImage 
     = Image.FromFile("cosmos.gif"); 
 
     
@@ -88,7 +88,7 @@ public class Meteor : Form
     {
         base.OnPaint(e);
         Graphics g = Graphics.FromImage(buffer);
-        g.DrawImage(saveImage,0,0);
+        g.DrawImage(cosmosImage,0,0);
         // send  EarthIcon
         g.DrawImage(earthIcon.Image, earthIcon.X, earthIcon.Y);
                             
@@ -300,8 +300,8 @@ public class Meteor : Form
 		if(second >= 60)
 		{
                     int Minute = (int)second / 60;
-		    int SyouSyo = (int)second % 60;
-		    strMmSs = Minute + "分" + SyouSyo + "秒";
+		    int Seconds = (int)second % 60;
+		    strMmSs = Minute + "分" + Seconds + "秒";
                 }
                 else{
                     strMmSs = (int)second + "秒";
