@@ -155,7 +155,6 @@ public class Meteor : Form
         // send apolloIcon to the earthGraphics
         for (int i = 0; i < apolloArray.Count; ++i)
         {
-            MeteorIcon icon = (MeteorIcon)apolloArray[i];
             // apolloImage
             g.DrawImage(apolloImage, apolloIcon.X, apolloIcon.Y);
         }    
@@ -295,7 +294,6 @@ public class Meteor : Form
                 // タイマー停止
                 timer.Stop();
                 // 経過時間を表示する
-                DateTime now = DateTime.Now;                
 		double second = 0.05 * timeCount;
 		if(second >= 60)
 		{
@@ -346,8 +344,7 @@ public class Meteor : Form
         }
            
         // アポロミッションの起動
-        bool apolloRun = true;
-        if ((timeCount > 3000)&(apolloFlag == apolloRun))
+        if ((timeCount > 3000) && apolloFlag)
         {
             if(apolloArray.Count == 0)
             {
@@ -359,7 +356,6 @@ public class Meteor : Form
             // apollo
             for (int i = 0; i < apolloArray.Count; ++i)
             {
-                MeteorIcon earthIcon = (MeteorIcon)apolloArray[i];
 		apolloIcon.X += 3;    // speed
 
                 if (apolloIcon.X >= buffer.Width)
