@@ -381,7 +381,7 @@ public class Meteor : Form
             earthIcon.X -= 10; // どのくらい移動するかを調整する。
             if (earthIcon.X < 0) 
             {
-                    earthIcon.X = 640 ;
+                    earthIcon.X = buffer.Width;
             } 
         }
         // reset the UP_LEFT ARROW KEY
@@ -395,7 +395,7 @@ public class Meteor : Form
         if (setDownRight == 1)
         {
             earthIcon.X += 10; // どのくらい移動するかを調整する。
-            if (earthIcon.X > 640 ) 
+            if (earthIcon.X > buffer.Width) 
             {
                 earthIcon.X = 0;
             } 
